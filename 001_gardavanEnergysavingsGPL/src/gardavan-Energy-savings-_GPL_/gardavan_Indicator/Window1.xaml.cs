@@ -86,9 +86,10 @@ namespace ixtaRix
         {
             try
             {
+                string sDpi = DpiSuffix();
                 Microsoft.Win32.RegistryKey rKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(gardavanSubKey);
-                rKey.SetValue("PosX" + DpiSuffix(), (int)this.Left);
-                rKey.SetValue("PosY" + DpiSuffix(), (int)this.Top);
+                rKey.SetValue("PosX" + sDpi, (int)this.Left);
+                rKey.SetValue("PosY" + sDpi, (int)this.Top);
                 rKey.Close();
                 rKey = null;
             }
@@ -102,9 +103,10 @@ namespace ixtaRix
         {
             try
             {
+                string sDpi = DpiSuffix();
                 Microsoft.Win32.RegistryKey rKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(gardavanSubKey);
-                object posX = rKey.GetValue("PosX" + DpiSuffix());
-                object posY = rKey.GetValue("PosY" + DpiSuffix());
+                object posX = rKey.GetValue("PosX" + sDpi);
+                object posY = rKey.GetValue("PosY" + sDpi);
                 rKey.Close();
                 rKey = null;
                 if (posX != null && posY != null)
