@@ -1,9 +1,5 @@
 using System;
 
-using System.Reflection;///namespaces
-using System.Reflection.Emit;
-using System.Windows.Interop;
-
 namespace ixreVik
 {
     public class gardavanEvent
