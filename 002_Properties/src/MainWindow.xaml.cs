@@ -94,10 +94,10 @@ namespace syviRex {
             catch {
 
             }
-            CB_DisplayNonRegistered.IsChecked   =   (iDisplayNonRegistered==1) ? true : false;
-            CB_DisplayOnlyIcon.IsChecked =   (iDisplayOnlyIcon==1) ? true : false;
-            CB_EnableAutoControl.IsChecked  =   (iEnableAutoControl==1) ? true : false;
-            CB_EnableIndicator.IsChecked = (iEnableIndicator==1) ? true : false;
+            CB_DisplayNonRegistered.IsChecked   =   (iDisplayNonRegistered==1);
+            CB_DisplayOnlyIcon.IsChecked =   (iDisplayOnlyIcon==1);
+            CB_EnableAutoControl.IsChecked  =   (iEnableAutoControl==1);
+            CB_EnableIndicator.IsChecked = (iEnableIndicator==1);
             bDisplayNonRegistered   =   CB_DisplayNonRegistered.IsChecked.Value;
             bDisplayOnlyIcon = CB_DisplayOnlyIcon.IsChecked.Value;
             bEnableAutoControl  =   CB_EnableAutoControl.IsChecked.Value;
@@ -114,7 +114,7 @@ namespace syviRex {
                 CB_DisplayNonRegistered.IsEnabled = false;
             } else {
                 CB_EnableAutoControl.IsEnabled = true;
-                CB_DisplayOnlyIcon.IsEnabled = (CB_EnableAutoControl.IsChecked==false) ? true : false;
+                CB_DisplayOnlyIcon.IsEnabled = (CB_EnableAutoControl.IsChecked==false);
                 CB_DisplayNonRegistered.IsEnabled = true;
             }
             UpdateLayout(sender, e);
@@ -235,7 +235,7 @@ namespace syviRex {
             }
             try{
                 IntPtr strHandle = LoadLibrary(installDir+dll);
-                LoadString(strHandle,id,buffer,(int)buffer.Capacity);
+                LoadString(strHandle,id,buffer,buffer.Capacity);
                 FreeLibrary(strHandle);
                 strHandle   =   IntPtr.Zero;
             }
