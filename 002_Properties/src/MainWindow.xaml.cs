@@ -40,7 +40,7 @@ namespace syviRex {
             System.Diagnostics.Process[] ps = System.Diagnostics.Process.GetProcessesByName("syvirex");
             foreach (System.Diagnostics.Process p in ps) {
                 try {
-                    IntPtr hWnd = p.Handle;
+                    IntPtr hProcess = p.Handle;
                 } catch {
                     System.Environment.Exit(0);
                 }
@@ -60,8 +60,8 @@ namespace syviRex {
             InitializeComponent();
             this.Loaded += new System.Windows.RoutedEventHandler(MainWindow_Loaded);
             this.Closing += new System.ComponentModel.CancelEventHandler(MainWindow_Closing);
-            this.CB_DisplayNonRegistered.Click += new System.Windows.RoutedEventHandler(UpdateLayout);
-            this.CB_DisplayOnlyIcon.Click += new System.Windows.RoutedEventHandler(UpdateLayout);
+            this.CB_DisplayNonRegistered.Click += new System.Windows.RoutedEventHandler(UpdateApplyButton);
+            this.CB_DisplayOnlyIcon.Click += new System.Windows.RoutedEventHandler(UpdateApplyButton);
             this.CB_EnableAutoControl.Click +=new System.Windows.RoutedEventHandler(CB_EnableAutoControl_Click);
             this.CB_EnableIndicator.Click +=new System.Windows.RoutedEventHandler(CB_EnableIndicator_Click);
         }
@@ -117,7 +117,7 @@ namespace syviRex {
                 CB_DisplayOnlyIcon.IsEnabled = (CB_EnableAutoControl.IsChecked==false);
                 CB_DisplayNonRegistered.IsEnabled = true;
             }
-            UpdateLayout(sender, e);
+            UpdateApplyButton(sender, e);
         }
 
         void CB_EnableAutoControl_Click(object sender, System.Windows.RoutedEventArgs e) {
@@ -129,13 +129,13 @@ namespace syviRex {
                     CB_DisplayOnlyIcon.IsEnabled    = true;
                 }
             }
-            UpdateLayout(sender, e);
+            UpdateApplyButton(sender, e);
         }
 
         void MainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
             this.Loaded -= new System.Windows.RoutedEventHandler(MainWindow_Loaded);
-            this.CB_DisplayNonRegistered.Click -= new System.Windows.RoutedEventHandler(UpdateLayout);
-            this.CB_DisplayOnlyIcon.Click -= new System.Windows.RoutedEventHandler(UpdateLayout);
+            this.CB_DisplayNonRegistered.Click -= new System.Windows.RoutedEventHandler(UpdateApplyButton);
+            this.CB_DisplayOnlyIcon.Click -= new System.Windows.RoutedEventHandler(UpdateApplyButton);
             this.CB_EnableAutoControl.Click -=new System.Windows.RoutedEventHandler(CB_EnableAutoControl_Click);
             this.CB_EnableIndicator.Click -= new System.Windows.RoutedEventHandler(CB_EnableIndicator_Click);
             this.Closing -= new System.ComponentModel.CancelEventHandler(MainWindow_Closing);
@@ -208,7 +208,7 @@ namespace syviRex {
             this.CB_EnableIndicator_Click(sender, e);
         }
 
-        void UpdateLayout(object sender, System.Windows.RoutedEventArgs e) {
+        void UpdateApplyButton(object sender, System.Windows.RoutedEventArgs e) {
             if (bDisplayNonRegistered   !=   CB_DisplayNonRegistered.IsChecked.Value) {
                 B_Apply.IsEnabled=true;
             } else if (bDisplayOnlyIcon !=  CB_DisplayOnlyIcon.IsChecked.Value) {
